@@ -146,11 +146,14 @@ namespace OpenGLForm
 
         public static void ElnCalculateY(ElasticNetworkModel* m)
         {
+            var modes = NonZeroModes(m);
+            double total = modes.Sum(v => 1 / v), sum = 0;
             Free(m->y);
             m->y = Alloc<double>(m->maxModes);
             for (var k = 0; k < m->maxModes; k++)
             {
-                m->y[k] = ElnGetRM(m, k + 1);
+                sum += 1 / modes[k];
+                m->y[k] = sum / total;
             }
         }
 
@@ -158,13 +161,14 @@ namespace OpenGLForm
         {
             ElnCalculateY(m);
             var modes = NonZeroModes(m);
+            var total = ElnGetRTotal(m);
             using (var w = new StreamWriter("ELN_Diagnostics.csv"))
             {
                 w.WriteLine("Mode,Eigenvalue,R single,R cumulative");
                 for (var k = 0; k < m->maxModes; k++)
                 {
                     w.WriteLine(string.Format(CultureInfo.InvariantCulture, "{0},{1},{2},{3}", k + 1, modes[k],
-                        ElnGetRMSingle(m, k + 1), m->y[k]));
+                        1 / modes[k] / total, m->y[k]));
                 }
             }
         }
