@@ -1,11 +1,7 @@
-#region
 using System;
 using System.Runtime.ExceptionServices;
-using System.Runtime.InteropServices;
 using System.Windows.Forms;
-using Microsoft.VisualC;
 using GLSL;
-#endregion
 
 namespace OpenGLForm
 {
@@ -198,7 +194,7 @@ namespace OpenGLForm
             ScaleFactor = (int) (double) newValue;
         }
         
-        public void toggleShadows([MarshalAs(UnmanagedType.U1)] bool newShadows)
+        public void toggleShadows(bool newShadows)
         {
             shadows = newShadows;
         }
@@ -232,12 +228,12 @@ namespace OpenGLForm
         {
         }
 
-        public void hydroAction([MarshalAs(UnmanagedType.U1)] bool newState)
+        public void hydroAction(bool newState)
         {
             hydrogens = newState;
         }
 
-        public void waterAction([MarshalAs(UnmanagedType.U1)] bool newState)
+        public void waterAction(bool newState)
         {
             waters = newState;
         }
@@ -247,7 +243,7 @@ namespace OpenGLForm
              Module1.ElnRemoveAllResidues(my_ELN_Model);
         }
 
-        public void toggleWorkspace([MarshalAs(UnmanagedType.U1)] bool newState)
+        public void toggleWorkspace(bool newState)
         {
             showWorkspace = newState;
         }
@@ -267,7 +263,7 @@ namespace OpenGLForm
             Module1.ElnSetBackboneColour(my_ELN_Model, colour);
         }
 
-        public void setTranslateVariable([MarshalAs(UnmanagedType.U1)] bool newState)
+        public void setTranslateVariable(bool newState)
         {
             hapticsTransformations = newState;
         }
@@ -277,13 +273,12 @@ namespace OpenGLForm
             lastFrameRate = newTime;
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public unsafe bool checkEigenData()
         {
             return Module1.ElnCheckEigenData(my_ELN_Model);
         }
 
-        public void setSlabMode([MarshalAs(UnmanagedType.U1)] bool newState)
+        public void setSlabMode(bool newState)
         {
             slabMode = newState;
         }
@@ -297,18 +292,17 @@ namespace OpenGLForm
         {
         }
 
-        public void set3DMode([MarshalAs(UnmanagedType.U1)] bool newState)
+        public void set3DMode(bool newState)
         {
             render3DMode = newState;
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public bool getStereoSupport()
         {
             return stereoSupport;
         }
 
-        public void showSelectedAtoms([MarshalAs(UnmanagedType.U1)] bool newState)
+        public void showSelectedAtoms(bool newState)
         {
             showingSelected = newState;
         }
@@ -383,7 +377,7 @@ namespace OpenGLForm
             Module1.ElnCreateSpreadSheetDiagnostics(my_ELN_Model);
         }
 
-        public void renderSprings([MarshalAs(UnmanagedType.U1)] bool newState)
+        public void renderSprings(bool newState)
         {
             amRenderingSprings = newState;
         }
@@ -428,7 +422,6 @@ namespace OpenGLForm
             Module1.ElnCalculateY(my_ELN_Model);
         }
 
-        [return: MarshalAs(UnmanagedType.U1)]
         public unsafe bool recieveELNFileNames(string[] theFiles)
         {
             var fileLoad = false;
@@ -471,7 +464,7 @@ namespace OpenGLForm
         /// cleanup reach the finally blocks here.
         /// </summary>
         [HandleProcessCorruptedStateExceptions]
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        protected virtual void Dispose(bool disposing)
         {
             if (disposing)
             {
