@@ -107,10 +107,9 @@ namespace OpenGLForm
 
         public void scrollUpView()
         {
-            var working = newCamZ;
             // The camera only moves closer when the result stays above zero. At 30 it moves to
             // 9.9; at 15 it stays put.
-            if (working - (double) 20.1f > 0)
+            if (newCamZ - 20.1f > 0)
             {
                 newCamZ -= 20.1f;
             }
@@ -120,10 +119,9 @@ namespace OpenGLForm
 
         public void scrollDownView()
         {
-            var working = newCamZ;
             // A camera at zero or below never moves outward. Any positive value grows by 20.1 per
             // step.
-            if (working > 0)
+            if (newCamZ > 0)
             {
                 newCamZ += 20.1f;
             }
@@ -139,7 +137,7 @@ namespace OpenGLForm
         {
             // The angle is 20 degrees in radians, half of the 40-degree field of view. The near
             // plane sits at 1/tan(20°) ≈ 2.747, and the far plane is 18000 units beyond it.
-            double num = 1.0/System.Math.Tan(0.34906585039886591);
+            double num = 1.0/Math.Tan(0.34906585039886591);
             var num2 = Module1.ScreenWidth/(double) Module1.ScreenHeight;
            
             // 5889 is GL_PROJECTION and 5888 is GL_MODELVIEW. This resets the projection to the
@@ -180,7 +178,7 @@ namespace OpenGLForm
             Module1.SetCameraDimensions(width, height);
             // This uses the same near/far computation as releaseSlabMode, so a resize and a slab
             // release produce matching projections.
-            var num = 1.0/System.Math.Tan(0.34906585039886591);
+            var num = 1.0/Math.Tan(0.34906585039886591);
             Module1.glMatrixMode(5889u);
             Module1.glLoadIdentity();
             // Unlike releaseSlabMode, this leaves GL_PROJECTION as the current matrix mode. Later
@@ -191,7 +189,7 @@ namespace OpenGLForm
         public void setDiffuseLight(float newValue)
         {
             // Casting truncates toward zero, so 2.9 becomes 2 and -2.9 becomes -2.
-            ScaleFactor = (int) (double) newValue;
+            ScaleFactor = (int) newValue;
         }
         
         public void toggleShadows(bool newShadows)
@@ -401,10 +399,8 @@ namespace OpenGLForm
             // The move is applied relative to the last stored position, so mouseDownTranslate must
             // seed oldMolXtrans/oldMolYtrans first. Dragging 50 px right lowers xCam by 1.0, and
             // dragging 50 px down raises yCam by 1.0.
-            var now = (newX/50.0f);
-            xCam += oldMolXtrans - now;
-            var now2 = (newY/50.0f);
-            yCam -= oldMolYtrans - now2;
+            xCam += oldMolXtrans - newX/50.0f;
+            yCam -= oldMolYtrans - newY/50.0f;
 
             // Storing the current position makes the next call apply only the increment since this
             // one.
