@@ -137,14 +137,14 @@ namespace OpenGLForm
         {
             // The angle is 20 degrees in radians, half of the 40-degree field of view. The near
             // plane sits at 1/tan(20°) ≈ 2.747, and the far plane is 18000 units beyond it.
-            double num = 1.0/Math.Tan(0.34906585039886591);
-            var num2 = Module1.ScreenWidth/(double) Module1.ScreenHeight;
+            double nearPlane = 1.0/Math.Tan(0.34906585039886591);
+            var aspectRatio = Module1.ScreenWidth/(double) Module1.ScreenHeight;
            
             // 5889 is GL_PROJECTION and 5888 is GL_MODELVIEW. This resets the projection to the
             // unclipped perspective and leaves modelview current with an identity matrix.
             Module1.glMatrixMode(5889u);
             Module1.glLoadIdentity();
-            Module1.gluPerspective(40.0, num2, num, num + 18000.0);
+            Module1.gluPerspective(40.0, aspectRatio, nearPlane, nearPlane + 18000.0);
             Module1.glMatrixMode(5888u);
             Module1.glLoadIdentity();
         }
@@ -178,12 +178,12 @@ namespace OpenGLForm
             Module1.SetCameraDimensions(width, height);
             // This uses the same near/far computation as releaseSlabMode, so a resize and a slab
             // release produce matching projections.
-            var num = 1.0/Math.Tan(0.34906585039886591);
+            var nearPlane = 1.0/Math.Tan(0.34906585039886591);
             Module1.glMatrixMode(5889u);
             Module1.glLoadIdentity();
             // Unlike releaseSlabMode, this leaves GL_PROJECTION as the current matrix mode. Later
             // modelview work must switch modes itself.
-            Module1.gluPerspective(40.0, width/(double) height, num, num + 18000.0);
+            Module1.gluPerspective(40.0, width/(double) height, nearPlane, nearPlane + 18000.0);
         }
 
         public void setDiffuseLight(float newValue)
@@ -216,10 +216,10 @@ namespace OpenGLForm
         {
             // The radius is scaled by 10 and applied equally to all three axes. For example, 0.5
             // gives 5 on X, Y and Z.
-            var num = newHapticRadius*10f;
-            Module1.HapticRadiusZ = num;
-            Module1.HapticRadiusY = num;
-            Module1.HapticRadiusX = num;
+            var radius = newHapticRadius*10f;
+            Module1.HapticRadiusZ = radius;
+            Module1.HapticRadiusY = radius;
+            Module1.HapticRadiusX = radius;
         }
 
         public void terminateFloodFillThread()
