@@ -15,20 +15,20 @@ namespace OpenGLForm
                 Style = 0x40000000 | 0x04000000 | 0x02000000
             };
             CreateHandle(cp);
-            Module1.ShowWindow(Handle, 5);
+            Globals.ShowWindow(Handle, 5);
 
-            m_hDC = Module1.GetDC(Handle);
-            var pfd = new Module1.PIXELFORMATDESCRIPTOR
+            m_hDC = Globals.GetDC(Handle);
+            var pfd = new Globals.PIXELFORMATDESCRIPTOR
             {
-                nSize = (ushort) sizeof(Module1.PIXELFORMATDESCRIPTOR), nVersion = 1, cColorBits = 32, cDepthBits = 24,
-                dwFlags = Module1.PFD_DRAW_TO_WINDOW | Module1.PFD_SUPPORT_OPENGL | Module1.PFD_DOUBLEBUFFER | Module1.PFD_STEREO
+                nSize = (ushort) sizeof(Globals.PIXELFORMATDESCRIPTOR), nVersion = 1, cColorBits = 32, cDepthBits = 24,
+                dwFlags = Globals.PFD_DRAW_TO_WINDOW | Globals.PFD_SUPPORT_OPENGL | Globals.PFD_DOUBLEBUFFER | Globals.PFD_STEREO
             };
-            var format = Module1.ChoosePixelFormat(m_hDC, &pfd);
-            Module1.SetPixelFormat(m_hDC, format, &pfd);
-            Module1.DescribePixelFormat(m_hDC, format, pfd.nSize, &pfd);
-            stereoSupport = (pfd.dwFlags & Module1.PFD_STEREO) != 0;
-            m_hglrc = Module1.wglCreateContext(m_hDC);
-            Module1.wglMakeCurrent(m_hDC, m_hglrc);
+            var format = Globals.ChoosePixelFormat(m_hDC, &pfd);
+            Globals.SetPixelFormat(m_hDC, format, &pfd);
+            Globals.DescribePixelFormat(m_hDC, format, pfd.nSize, &pfd);
+            stereoSupport = (pfd.dwFlags & Globals.PFD_STEREO) != 0;
+            m_hglrc = Globals.wglCreateContext(m_hDC);
+            Globals.wglMakeCurrent(m_hDC, m_hglrc);
 
             shader_handler = new ShaderHandler();
             phong_shader_handler = new ShaderHandler();
@@ -45,16 +45,16 @@ namespace OpenGLForm
 
         private unsafe void ReleaseResources()
         {
-            Module1.ElnRelease(my_ELN_Model);
+            Globals.ElnRelease(my_ELN_Model);
             my_ELN_Model = null;
-            Module1.wglMakeCurrent(null, null);
-            Module1.wglDeleteContext(m_hglrc);
+            Globals.wglMakeCurrent(null, null);
+            Globals.wglDeleteContext(m_hglrc);
             m_hglrc = null;
-            Module1.ReleaseDC(Handle, m_hDC);
+            Globals.ReleaseDC(Handle, m_hDC);
             m_hDC = null;
             // Under Mono, NativeWindow.DestroyHandle takes every window for a Control's and throws;
             // the window is destroyed through user32's DestroyWindow, and its handle released.
-            Module1.DestroyWindow(Handle);
+            Globals.DestroyWindow(Handle);
             ReleaseHandle();
         }
     }

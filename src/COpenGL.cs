@@ -81,7 +81,7 @@ namespace OpenGLForm
         {
             // This presents whatever was drawn into the back buffer of m_hDC, so call it once per
             // completed frame.
-            Module1.SwapBuffers(m_hDC);
+            Globals.SwapBuffers(m_hDC);
         }
 
         public void keyboardUp(int key)
@@ -138,52 +138,52 @@ namespace OpenGLForm
             // The angle is 20 degrees in radians, half of the 40-degree field of view. The near
             // plane sits at 1/tan(20°) ≈ 2.747, and the far plane is 18000 units beyond it.
             double nearPlane = 1.0/Math.Tan(0.34906585039886591);
-            var aspectRatio = Module1.ScreenWidth/(double) Module1.ScreenHeight;
+            var aspectRatio = Globals.ScreenWidth/(double) Globals.ScreenHeight;
            
             // 5889 is GL_PROJECTION and 5888 is GL_MODELVIEW. This resets the projection to the
             // unclipped perspective and leaves modelview current with an identity matrix.
-            Module1.glMatrixMode(5889u);
-            Module1.glLoadIdentity();
-            Module1.gluPerspective(40.0, aspectRatio, nearPlane, nearPlane + 18000.0);
-            Module1.glMatrixMode(5888u);
-            Module1.glLoadIdentity();
+            Globals.glMatrixMode(5889u);
+            Globals.glLoadIdentity();
+            Globals.gluPerspective(40.0, aspectRatio, nearPlane, nearPlane + 18000.0);
+            Globals.glMatrixMode(5888u);
+            Globals.glLoadIdentity();
         }
 
         public unsafe int calcMaxPossibleModes(ProgressBar ELNcalcProgBar)
         {
-            int res = Module1.ElnCalcMaxPossibleModes(my_ELN_Model, ELNcalcProgBar);
+            int res = Globals.ElnCalcMaxPossibleModes(my_ELN_Model, ELNcalcProgBar);
             // runningELN is set only after the mode computation has returned.
-            Module1.runningELN = true;
+            Globals.runningELN = true;
             return res;
         }
 
         public unsafe void colourELNChains()
         {
-            Module1.ElnColourChains(my_ELN_Model);
+            Globals.ElnColourChains(my_ELN_Model);
         }
 
         public unsafe void colourELNGroups()
         {
-            Module1.ElnColourGroups(my_ELN_Model);
+            Globals.ElnColourGroups(my_ELN_Model);
         }
 
         public void ReSizeGLScene(int width, int height)
         {
-            Module1.ScreenWidth = width;
-            Module1.ScreenHeight = height;
+            Globals.ScreenWidth = width;
+            Globals.ScreenHeight = height;
             // OpenGL puts the viewport origin at the bottom left, so offsetting by cp.Height -
             // height keeps the viewport at the top of the window. For example, cp.Height 600 and
             // height 400 give y = 200.
-            Module1.glViewport(0, cp.Height - height, width, height);
-            Module1.SetCameraDimensions(width, height);
+            Globals.glViewport(0, cp.Height - height, width, height);
+            Globals.SetCameraDimensions(width, height);
             // This uses the same near/far computation as releaseSlabMode, so a resize and a slab
             // release produce matching projections.
             var nearPlane = 1.0/Math.Tan(0.34906585039886591);
-            Module1.glMatrixMode(5889u);
-            Module1.glLoadIdentity();
+            Globals.glMatrixMode(5889u);
+            Globals.glLoadIdentity();
             // Unlike releaseSlabMode, this leaves GL_PROJECTION as the current matrix mode. Later
             // modelview work must switch modes itself.
-            Module1.gluPerspective(40.0, width/(double) height, nearPlane, nearPlane + 18000.0);
+            Globals.gluPerspective(40.0, width/(double) height, nearPlane, nearPlane + 18000.0);
         }
 
         public void setDiffuseLight(float newValue)
@@ -217,9 +217,9 @@ namespace OpenGLForm
             // The radius is scaled by 10 and applied equally to all three axes. For example, 0.5
             // gives 5 on X, Y and Z.
             var radius = newHapticRadius*10f;
-            Module1.HapticRadiusZ = radius;
-            Module1.HapticRadiusY = radius;
-            Module1.HapticRadiusX = radius;
+            Globals.HapticRadiusZ = radius;
+            Globals.HapticRadiusY = radius;
+            Globals.HapticRadiusX = radius;
         }
 
         public void terminateFloodFillThread()
@@ -238,7 +238,7 @@ namespace OpenGLForm
 
         public unsafe void removeAllResidues()
         {
-             Module1.ElnRemoveAllResidues(my_ELN_Model);
+             Globals.ElnRemoveAllResidues(my_ELN_Model);
         }
 
         public void toggleWorkspace(bool newState)
@@ -253,12 +253,12 @@ namespace OpenGLForm
 
         public unsafe void setELNRenderingDataUp()
         {
-            Module1.ElnSetRenderingDataUp(my_ELN_Model);
+            Globals.ElnSetRenderingDataUp(my_ELN_Model);
         }
 
         public unsafe void setBBColour(Vector3d colour)
         {
-            Module1.ElnSetBackboneColour(my_ELN_Model, colour);
+            Globals.ElnSetBackboneColour(my_ELN_Model, colour);
         }
 
         public void setTranslateVariable(bool newState)
@@ -273,7 +273,7 @@ namespace OpenGLForm
 
         public unsafe bool checkEigenData()
         {
-            return Module1.ElnCheckEigenData(my_ELN_Model);
+            return Globals.ElnCheckEigenData(my_ELN_Model);
         }
 
         public void setSlabMode(bool newState)
@@ -307,17 +307,17 @@ namespace OpenGLForm
 
         public unsafe double getRMSingle(int mode)
         {
-            return Module1.ElnGetRMSingle(my_ELN_Model, mode);
+            return Globals.ElnGetRMSingle(my_ELN_Model, mode);
         }
 
         public unsafe void writeNewElasticNetworkData(ProgressBar ELNcalcProgBar)
         {
-            Module1.ElnWriteNewElasticNetworkData(my_ELN_Model);
+            Globals.ElnWriteNewElasticNetworkData(my_ELN_Model);
         }
 
         public unsafe void deselectAll()
         {
-            Module1.ElnDeselectAll(my_ELN_Model);
+            Globals.ElnDeselectAll(my_ELN_Model);
         }
 
         public void toggleEyeSeperation()
@@ -338,41 +338,41 @@ namespace OpenGLForm
 
         public unsafe void selectSliderAmount(int modeSelected)
         {
-            Module1.ElnSelectSliderAmount(my_ELN_Model, modeSelected);
+            Globals.ElnSelectSliderAmount(my_ELN_Model, modeSelected);
         }
 
         public unsafe void setElasticNetworkModeState(int newState)
         {
-            Module1.ElnSetModeState(my_ELN_Model, newState);
+            Globals.ElnSetModeState(my_ELN_Model, newState);
         }
 
         public unsafe void setupSelectedELNemoModes()
         {
-            Module1.ElnSetupSelectedModes(my_ELN_Model);
+            Globals.ElnSetupSelectedModes(my_ELN_Model);
         }
 
         public unsafe void addEigenValueToELN(double newVal, int index)
         {
-                Module1.ElnAddEigenValue(my_ELN_Model, newVal, index);
+                Globals.ElnAddEigenValue(my_ELN_Model, newVal, index);
         }
         public unsafe void insertThreeN(int threeN)
         {
-            Module1.ElnInsertThreeN(my_ELN_Model, threeN);
+            Globals.ElnInsertThreeN(my_ELN_Model, threeN);
         }
 
         public unsafe double getRM(int amountOfModes)
         {
-            return Module1.ElnGetRM(my_ELN_Model, amountOfModes);
+            return Globals.ElnGetRM(my_ELN_Model, amountOfModes);
         }
 
         public unsafe double getRTotal()
         {
-            return Module1.ElnGetRTotal(my_ELN_Model);
+            return Globals.ElnGetRTotal(my_ELN_Model);
         }
 
         public unsafe void createSpreadSheetDiagnostics()
         {
-            Module1.ElnCreateSpreadSheetDiagnostics(my_ELN_Model);
+            Globals.ElnCreateSpreadSheetDiagnostics(my_ELN_Model);
         }
 
         public void renderSprings(bool newState)
@@ -382,7 +382,7 @@ namespace OpenGLForm
 
         public unsafe void finalizeEigenValues(int amountRead)
         {
-            Module1.ElnFinalizeEigenValues(my_ELN_Model, amountRead);
+            Globals.ElnFinalizeEigenValues(my_ELN_Model, amountRead);
         }
 
         public unsafe void printISAS_DATA_(OutputStream* fout)
@@ -391,7 +391,7 @@ namespace OpenGLForm
 
         public unsafe void printELN_DATA_(OutputStream* fout)
         {
-            Module1.ElnPrintData(my_ELN_Model, fout);
+            Globals.ElnPrintData(my_ELN_Model, fout);
         }
 
         public void shiftCam(int newX, int newY)
@@ -415,7 +415,7 @@ namespace OpenGLForm
 
         public unsafe void calculateY()
         {
-            Module1.ElnCalculateY(my_ELN_Model);
+            Globals.ElnCalculateY(my_ELN_Model);
         }
 
         public unsafe bool recieveELNFileNames(string[] theFiles)
@@ -428,12 +428,12 @@ namespace OpenGLForm
                 // is loaded, in array order.
                 if (theFiles[i].Contains(".hdv"))
                 {
-                    Module1.ElnLoadHdvFile(my_ELN_Model, theFiles[i]);
+                    Globals.ElnLoadHdvFile(my_ELN_Model, theFiles[i]);
                     fileLoad = true;
                 }
                 else if (theFiles[i].Contains(".ppy"))
                 {
-                    Module1.ElnLoadPpyFile(my_ELN_Model, theFiles[i]);
+                    Globals.ElnLoadPpyFile(my_ELN_Model, theFiles[i]);
                 }
             }
             // Only an HDV file counts as a successful load. Passing PPY files alone shows the

@@ -29,7 +29,7 @@ namespace OpenGLForm
         public int modeState;
     }
 
-    public static unsafe partial class Module1
+    public static unsafe partial class Globals
     {
         // Red, green, blue, yellow, cyan, magenta.
         private static readonly float[] Palette = { 1, 0, 0, 0, 1, 0, 0, 0, 1, 1, 1, 0, 0, 1, 1, 1, 0, 1 };

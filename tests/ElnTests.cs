@@ -53,7 +53,7 @@ public unsafe class ElnTests : IDisposable
         var bar = new ProgressBar();
         Assert.Equal(3, view.calcMaxPossibleModes(bar));
         Assert.Equal(9, bar.Value);
-        Assert.True(Module1.runningELN);
+        Assert.True(Globals.runningELN);
         Assert.Equal(1.75, view.getRTotal(), 12);
         Assert.Equal(1 / 1.75, view.getRM(1), 12);
         Assert.Equal(1, view.getRM(3), 12);

@@ -60,9 +60,9 @@ public class ViewTests : IDisposable
     [Fact]
     public void ReleaseSlabModeLeavesIdentityModelview()
     {
-        Module1.glMatrixMode(0x1700);
+        Globals.glMatrixMode(0x1700);
         glScalef(2, 2, 2);
-        Module1.glMatrixMode(0x1701);
+        Globals.glMatrixMode(0x1701);
         view.releaseSlabMode();
         var mode = new int[1];
         glGetIntegerv(0x0BA0, mode);
@@ -110,7 +110,7 @@ public class ViewTests : IDisposable
         view.keyboardDown(167);
         Assert.True((bool) Field(view, "wireframe"));
         view.setNewSphereSize(0.5f);
-        Assert.Equal(new[] { 5f, 5f, 5f }, new[] { Module1.HapticRadiusX, Module1.HapticRadiusY, Module1.HapticRadiusZ });
+        Assert.Equal(new[] { 5f, 5f, 5f }, new[] { Globals.HapticRadiusX, Globals.HapticRadiusY, Globals.HapticRadiusZ });
     }
 
     [Fact]

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 namespace OpenGLForm
 {
     // The native globals and functions that the view shares with the rest of the program.
-    public static unsafe partial class Module1
+    public static unsafe partial class Globals
     {
         public static int ScreenWidth, ScreenHeight, CameraWidth, CameraHeight;
         public static float HapticRadiusX, HapticRadiusY, HapticRadiusZ;
