@@ -116,6 +116,12 @@ namespace OpenGLForm
             return modes;
         }
 
+        // R of the given modes: the sum of their inverse eigenvalues.
+        private static double R(IEnumerable<double> modes)
+        {
+            return modes.Sum(v => 1 / v);
+        }
+
         public static int ElnCalcMaxPossibleModes(ElasticNetworkModel* m, ProgressBar bar)
         {
             bar.Minimum = 0;
@@ -131,23 +137,25 @@ namespace OpenGLForm
 
         public static double ElnGetRTotal(ElasticNetworkModel* m)
         {
-            return NonZeroModes(m).Sum(v => 1 / v);
+            return R(NonZeroModes(m));
         }
 
         public static double ElnGetRM(ElasticNetworkModel* m, int amountOfModes)
         {
-            return NonZeroModes(m).Take(amountOfModes).Sum(v => 1 / v) / ElnGetRTotal(m);
+            var modes = NonZeroModes(m);
+            return R(modes.Take(amountOfModes)) / R(modes);
         }
 
         public static double ElnGetRMSingle(ElasticNetworkModel* m, int mode)
         {
-            return 1 / NonZeroModes(m)[mode - 1] / ElnGetRTotal(m);
+            var modes = NonZeroModes(m);
+            return 1 / modes[mode - 1] / R(modes);
         }
 
         public static void ElnCalculateY(ElasticNetworkModel* m)
         {
             var modes = NonZeroModes(m);
-            double total = modes.Sum(v => 1 / v), sum = 0;
+            double total = R(modes), sum = 0;
             Free(m->y);
             m->y = Alloc<double>(m->maxModes);
             for (var k = 0; k < m->maxModes; k++)
@@ -161,7 +169,7 @@ namespace OpenGLForm
         {
             ElnCalculateY(m);
             var modes = NonZeroModes(m);
-            var total = ElnGetRTotal(m);
+            var total = R(modes);
             using (var w = new StreamWriter("ELN_Diagnostics.csv"))
             {
                 w.WriteLine("Mode,Eigenvalue,R single,R cumulative");
